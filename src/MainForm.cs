@@ -404,7 +404,7 @@ namespace Igotrackexplorer
 					// The name goes through code page 852 before it is shown, so characters
 					// outside that code page are replaced. For example, byte 20 = 18 takes 18
 					// bytes, which is 9 UTF-16 characters.
-					Byte[] bform = Encoding.Convert(UNICODE, HU, hdr, 24, hdr[20]*2);
+					Byte[] bform = Encoding.Convert(UNICODE, HU, hdr, 24, hdr[20]);
 					
 					Char[] chars = new Char[HU.GetCharCount(bform, 0, bform.Length)];
 					HU.GetChars(bform, 0, bform.Length, chars, 0);
