@@ -519,6 +519,7 @@ namespace Igotrackexplorer
 						DataRow drw = sqdataset[sel_dataset].Tables[0].NewRow();
 						sqlit.Read();
 						drw["ID"] = sqlit.GetInt32(0) + 1;
+						sqlit.Close();
 						gpxsql.Close();
 						
 						drw["F1"] = timestamp(DateTime.Now);
