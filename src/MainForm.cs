@@ -663,6 +663,11 @@ namespace Igotrackexplorer
 		void SaveToolStripMenuItemClick(object sender, EventArgs e)
 		{
 			UpdateDB();
+			// Reads the saved rows back, so the list's Tags and the IDs that SQLite gave new rows
+			// match the file again.
+			sqdataset[sel_dataset] = new DataSet();
+			sqadapter[sel_dataset].Fill(sqdataset[sel_dataset]);
+			FillListView(sel_dataset);
 		}
 		void MainFormKeyDown(object sender, KeyEventArgs e)
 		{
