@@ -112,6 +112,7 @@ namespace Igotrackexplorer.Tests
 		public void Dispose()
 		{
 			Form.Dispose();
+			Directory.Delete(Dir, true);
 		}
 	}
 	
@@ -163,7 +164,7 @@ namespace Igotrackexplorer.Tests
 			}
 		}
 		
-		public static void Execute(SQLiteConnection db, string sql, params object[] values)
+		static void Execute(SQLiteConnection db, string sql, params object[] values)
 		{
 			using (SQLiteCommand command = db.CreateCommand()) {
 				command.CommandText = sql;
