@@ -157,22 +157,15 @@ namespace Igotrackexplorer.Tests
 		{
 			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + path)) {
 				db.Open();
-				Execute(db, "CREATE TABLE TRACKS_V1 (ID INTEGER PRIMARY KEY, F1 INTEGER, F2 INTEGER, HDR BLOB, DATA BLOB)");
+				new SQLiteCommand("CREATE TABLE TRACKS_V1 (ID INTEGER PRIMARY KEY, F1 INTEGER, F2 INTEGER, HDR BLOB, DATA BLOB)", db).ExecuteNonQuery();
 				foreach (Track t in tracks) {
-					Execute(db, "INSERT INTO TRACKS_V1 VALUES (@ID, @F1, 0, @HDR, @DATA)", t.ID, t.F1, t.HDR, t.DATA);
+					SQLiteCommand insert = new SQLiteCommand("INSERT INTO TRACKS_V1 VALUES (@ID, @F1, 0, @HDR, @DATA)", db);
+					insert.Parameters.AddWithValue("@ID", t.ID);
+					insert.Parameters.AddWithValue("@F1", t.F1);
+					insert.Parameters.AddWithValue("@HDR", t.HDR);
+					insert.Parameters.AddWithValue("@DATA", t.DATA);
+					insert.ExecuteNonQuery();
 				}
-			}
-		}
-		
-		static void Execute(SQLiteConnection db, string sql, params object[] values)
-		{
-			using (SQLiteCommand command = db.CreateCommand()) {
-				command.CommandText = sql;
-				string[] names = { "@ID", "@F1", "@HDR", "@DATA" };
-				for (int i = 0; i < values.Length; i++) {
-					command.Parameters.AddWithValue(names[i], values[i]);
-				}
-				command.ExecuteNonQuery();
 			}
 		}
 		
@@ -182,13 +175,12 @@ namespace Igotrackexplorer.Tests
 			List<Track> tracks = new List<Track>();
 			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + path)) {
 				db.Open();
-				using (SQLiteCommand command = new SQLiteCommand("SELECT ID, F1, HDR, DATA FROM TRACKS_V1 ORDER BY ID", db))
+				using (SQLiteCommand command = new SQLiteCommand("SELECT ID, HDR, DATA FROM TRACKS_V1 ORDER BY ID", db))
 				using (SQLiteDataReader reader = command.ExecuteReader()) {
 					while (reader.Read()) {
 						Track t = new Track(reader.GetInt64(0), "", 0, 0);
-						t.F1 = reader.GetInt64(1);
-						t.HDR = (byte[])reader[2];
-						t.DATA = (byte[])reader[3];
+						t.HDR = (byte[])reader[1];
+						t.DATA = (byte[])reader[2];
 						tracks.Add(t);
 					}
 				}
