@@ -379,6 +379,10 @@ namespace Igotrackexplorer
 		/// </summary>
 		void FillListView(int actdataset)
 		{
+			// Before any file is open there is nothing to list.
+			if (actdataset == -1) {
+				return;
+			}
 			Encoding HU = Encoding.GetEncoding(852);
 			Encoding UNICODE = Encoding.Unicode;
 			
@@ -512,13 +516,13 @@ namespace Igotrackexplorer
 						SQLiteCommand command = gpxsql.CreateCommand();
 						
 						gpxsql.Open();
-						// The new ID is one above the largest ID stored in the file. Rows added
-						// but not yet saved are not counted.
+						// The new ID is one above the largest ID stored in the file, or 1 when it
+						// holds none. Rows added but not yet saved are not counted.
 						command.CommandText = "SELECT MAX(ID) FROM TRACKS_V1";
 						SQLiteDataReader sqlit = command.ExecuteReader();
 						DataRow drw = sqdataset[sel_dataset].Tables[0].NewRow();
 						sqlit.Read();
-						drw["ID"] = sqlit.GetInt32(0) + 1;
+						drw["ID"] = (sqlit.IsDBNull(0) ? 0 : sqlit.GetInt32(0)) + 1;
 						sqlit.Close();
 						gpxsql.Close();
 						
@@ -588,8 +592,12 @@ namespace Igotrackexplorer
 		}
 		void ListView1AfterLabelEdit(object sender, LabelEditEventArgs e)
 		{
-			// Label is null when the edit is cancelled, and then the header is left unchanged.
-			if (e.Label != null) {
+			// Label is null when the edit is cancelled, and then the header is left unchanged. A
+			// label over 36 characters would make the header longer than 108 bytes, so that edit
+			// is cancelled.
+			if (e.Label != null && e.Label.Length > 36) {
+				e.CancelEdit = true;
+			} else if (e.Label != null) {
 				Encoding HU = Encoding.GetEncoding(852);
 				Encoding UNICODE = Encoding.Unicode;
 				
@@ -606,8 +614,6 @@ namespace Igotrackexplorer
 				
 				wname.CopyTo(neww, 24);
 				
-				// The cast to byte keeps only the low 8 bits, so labels over 127 characters store
-				// a wrapped length.
 				neww[20] = (Byte)(e.Label.Length*2);
 				
 				sqdataset[sel_dataset].Tables[0].Rows[(int)listView1.FocusedItem.Tag][3] = neww;
@@ -662,6 +668,10 @@ namespace Igotrackexplorer
 		}
 		void SaveToolStripMenuItemClick(object sender, EventArgs e)
 		{
+			if (sel_dataset == -1) {
+				MessageBox.Show("Nincs megnyitott igo.db fájl!");
+				return;
+			}
 			UpdateDB();
 			// Reads the saved rows back, so the list's Tags and the IDs that SQLite gave new rows
 			// match the file again.
@@ -671,6 +681,10 @@ namespace Igotrackexplorer
 		}
 		void MainFormKeyDown(object sender, KeyEventArgs e)
 		{
+			// Copy, paste and delete act on the selected file, so they do nothing before one is open.
+			if (sel_dataset == -1) {
+				return;
+			}
 			if (e.Control == true && e.Alt == false && e.Shift == false) {
 				// Clipboard másolás
 				if (e.KeyCode == Keys.C || e.KeyCode == Keys.Insert) {
@@ -710,7 +724,8 @@ namespace Igotrackexplorer
 			if ((e.Control == true && e.Alt == false && e.Shift == false && e.KeyCode == Keys.V) || (e.Control == false && e.Alt == false && e.Shift == true && e.KeyCode == Keys.Insert)) {
 				IDataObject a = Clipboard.GetDataObject();
 				clip.Format.Name.ToString();
-				if (a.GetDataPresent(clip.Format.Name, false)) {
+				// GetDataObject gives null when the clipboard is empty.
+				if (a != null && a.GetDataPresent(clip.Format.Name, false)) {
 					clip newclip = (clip)a.GetData(clip.Format.Name);
 					
 					foreach (object[] ornew in newclip.datarow) {

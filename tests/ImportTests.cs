@@ -19,10 +19,11 @@ namespace Igotrackexplorer.Tests
 		{
 			using (Ui ui = new Ui()) {
 				string db = ui.Open("igo.db", new Track(2, "A", 1, 1), new Track(5, "B", 3, 0));
-				ui.Menu("importGPXFileToolStripMenuItem", Gpx(ui,
+				string gpx = Gpx(ui,
 					"<trkpt lat=\"47.5\" lon=\"19.1\"><time>2020-05-01T10:00:00</time></trkpt>" +
 					"<trkpt lat=\"47.5\" lon=\"-0.5\"><time>2020-05-01T10:00:10</time></trkpt>" +
-					"<trkpt lat=\"-0.5\" lon=\"19.1\"><time>2020-05-01T10:00:20</time></trkpt>"));
+					"<trkpt lat=\"-0.5\" lon=\"19.1\"><time>2020-05-01T10:00:20</time></trkpt>");
+				ui.Menu("importGPXFileToolStripMenuItem", gpx);
 				Assert.Empty(ui.Messages);
 				Assert.Equal("Nyomvonal", ui.List.Items[2].Text);
 				ui.Save();
@@ -40,6 +41,11 @@ namespace Igotrackexplorer.Tests
 				for (int i = 0; i < 9; i++) {
 					Assert.Equal(expected[i], BitConverter.ToInt32(t.DATA, i * 4));
 				}
+				
+				ui.Open("igo1.db");
+				ui.Menu("importGPXFileToolStripMenuItem", gpx);
+				Assert.Empty(ui.Messages);
+				Assert.Equal("1", ui.List.Items[0].SubItems[2].Text);
 			}
 		}
 		

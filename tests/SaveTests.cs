@@ -10,6 +10,8 @@ namespace Igotrackexplorer.Tests
 		public void SaveWritesChangesAndTheListFollowsTheFile()
 		{
 			using (Ui ui = new Ui()) {
+				ui.Save();
+				Assert.Equal(new[] { "Nincs megnyitott igo.db fájl!" }, ui.Messages);
 				Track first = new Track(1, "Egy", 1, 0);
 				string db = ui.Open("igo.db", first, new Track(2, "Kettő", 2, 1), new Track(3, "Három", 3, 1));
 				ui.Select(0);

@@ -32,6 +32,7 @@ namespace Igotrackexplorer.Tests
 		public void ColourItemSetsColourAndShows()
 		{
 			using (Ui ui = new Ui()) {
+				ui.Get<ToolStripMenuItem>("ZoldToolStripMenuItem").PerformClick();
 				ui.Open("igo.db", new Track(1, "A", 2, 0), new Track(2, "B", 4, 1));
 				ui.Select(0, 1);
 				ui.Get<ToolStripMenuItem>("ZoldToolStripMenuItem").PerformClick();
@@ -52,6 +53,10 @@ namespace Igotrackexplorer.Tests
 				Assert.Equal(Track.Hdr("Új ő", 3, 1), Hdr(ui, 0));
 				ui.Raise(ui.List, "AfterLabelEdit", new LabelEditEventArgs(0));
 				Assert.Equal(Track.Hdr("Új ő", 3, 1), Hdr(ui, 0));
+				LabelEditEventArgs tooLong = new LabelEditEventArgs(0, new string('x', 37));
+				ui.Raise(ui.List, "AfterLabelEdit", tooLong);
+				Assert.True(tooLong.CancelEdit);
+				Assert.Equal(Track.Hdr("Új ő", 3, 1), Hdr(ui, 0));
 			}
 		}
 		
@@ -59,6 +64,7 @@ namespace Igotrackexplorer.Tests
 		public void DeleteRemovesTracksFromListAndSaveFromFile()
 		{
 			using (Ui ui = new Ui()) {
+				ui.Key(Keys.Delete);
 				string db = ui.Open("igo.db", new Track(1, "A", 1, 1), new Track(2, "B", 1, 1), new Track(3, "C", 1, 1));
 				ui.Select(0, 2);
 				ui.Key(Keys.Delete);
@@ -73,8 +79,13 @@ namespace Igotrackexplorer.Tests
 		public void PasteAddsCopiesToAnotherFile()
 		{
 			using (Ui ui = new Ui()) {
+				ui.Key(Keys.Control | Keys.C);
+				ui.Key(Keys.Control | Keys.V);
 				string from = ui.Open("igo0.db", new Track(1, "A", 1, 1), new Track(2, "B", 2, 0), new Track(3, "C", 3, 1));
 				string to = ui.Open("igo1.db", new Track(5, "D", 4, 1));
+				Clipboard.Clear();
+				ui.Key(Keys.Control | Keys.V);
+				Assert.Single(ui.List.Items);
 				TreeView tree = ui.Get<TreeView>("treeView1");
 				tree.SelectedNode = tree.Nodes[0];
 				ui.Select(0, 1);
