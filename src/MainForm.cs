@@ -551,7 +551,7 @@ namespace Igotrackexplorer
 						ujhdr[5] = 3;
 						
 						// The track is created shown (byte 12 = 1) with colour 2.
-						ujhdr[8] = 02;
+						ujhdr[8] = 2;
 						
 						ujhdr[12] = 1;
 						
@@ -585,8 +585,8 @@ namespace Igotrackexplorer
 			// Both coordinates are divided by the same fixed scale. decimal.ToInt32 truncates
 			// toward zero and throws if the result is outside the Int32 range. BitConverter writes
 			// in machine byte order.
-			BitConverter.GetBytes(decimal.ToInt32(lon/(new decimal(-1822716995, 27755, 0, false, (byte)21)))).CopyTo(result, 4);
-			BitConverter.GetBytes(decimal.ToInt32(lat/(new decimal(-1822716995, 27755, 0, false, (byte)21)))).CopyTo(result, 8);
+			BitConverter.GetBytes(decimal.ToInt32(lon/0.000000119209289550781m)).CopyTo(result, 4);
+			BitConverter.GetBytes(decimal.ToInt32(lat/0.000000119209289550781m)).CopyTo(result, 8);
 			
 			return result;
 		}
@@ -700,7 +700,7 @@ namespace Igotrackexplorer
 					
 					int totalrows = sqdataset[sel_dataset].Tables[0].Rows.Count;
 					
-					Object[][] w = new Object[(int)selected.Count][];
+					Object[][] w = new Object[selected.Count][];
 					
 					foreach (ListViewItem itc in selected) {
 						w[iter++] = sqdataset[sel_dataset].Tables[0].Rows[System.Convert.ToInt32(itc.Tag)].ItemArray;
