@@ -497,8 +497,7 @@ namespace Igotrackexplorer
 							if (dr[0] != null) {
 								DateTime time = Convert.ToDateTime(dr["time"]);
 								
-								string lang_HU = "hu-HU";
-								CultureInfo culture = new CultureInfo(lang_HU);
+								CultureInfo culture = new CultureInfo("hu-HU");
 								NumberFormatInfo nfi = culture.NumberFormat;
 								
 								// Coordinates in GPX use '.' as the decimal separator. Without
@@ -534,9 +533,7 @@ namespace Igotrackexplorer
 						Encoding HU = Encoding.GetEncoding(852);
 						Encoding UNICODE = Encoding.Unicode;
 						
-						Char[] csnev = "Nyomvonal".ToCharArray();
-						
-						Byte[] bnev = HU.GetBytes(csnev);
+						Byte[] bnev = HU.GetBytes("Nyomvonal");
 						
 						Byte[] uniname = Encoding.Convert(HU, UNICODE, bnev);
 						
@@ -698,8 +695,6 @@ namespace Igotrackexplorer
 					
 					int iter = 0;
 					
-					int totalrows = sqdataset[sel_dataset].Tables[0].Rows.Count;
-					
 					Object[][] w = new Object[selected.Count][];
 					
 					foreach (ListViewItem itc in selected) {
@@ -723,7 +718,6 @@ namespace Igotrackexplorer
 			// differ from the file the rows were copied from.
 			if ((e.Control == true && e.Alt == false && e.Shift == false && e.KeyCode == Keys.V) || (e.Control == false && e.Alt == false && e.Shift == true && e.KeyCode == Keys.Insert)) {
 				IDataObject a = Clipboard.GetDataObject();
-				clip.Format.Name.ToString();
 				// GetDataObject gives null when the clipboard is empty.
 				if (a != null && a.GetDataPresent(clip.Format.Name, false)) {
 					clip newclip = (clip)a.GetData(clip.Format.Name);
@@ -748,7 +742,6 @@ namespace Igotrackexplorer
 					// FillListView skips it until then.
 					sqdataset[sel_dataset].Tables[0].Rows[System.Convert.ToInt32(ite.Tag)].Delete();
 				}
-				sqdataset[sel_dataset].GetChanges();
 				FillListView(sel_dataset);
 			}
 		}
