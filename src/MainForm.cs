@@ -518,11 +518,11 @@ namespace Igotrackexplorer
 						// The new ID is one above the largest ID stored in the file, or 1 when it
 						// holds none. Rows added but not yet saved are not counted.
 						command.CommandText = "SELECT MAX(ID) FROM TRACKS_V1";
-						SQLiteDataReader sqlit = command.ExecuteReader();
+						SQLiteDataReader reader = command.ExecuteReader();
 						DataRow drw = sqdataset[sel_dataset].Tables[0].NewRow();
-						sqlit.Read();
-						drw["ID"] = (sqlit.IsDBNull(0) ? 0 : sqlit.GetInt32(0)) + 1;
-						sqlit.Close();
+						reader.Read();
+						drw["ID"] = (reader.IsDBNull(0) ? 0 : reader.GetInt32(0)) + 1;
+						reader.Close();
 						gpxsql.Close();
 						
 						drw["F1"] = timestamp(DateTime.Now);
@@ -576,9 +576,9 @@ namespace Igotrackexplorer
 			// fit.
 			TimeSpan ts = time - new DateTime(1970, 1, 1);
 			
-			int u = (int)ts.TotalSeconds;
+			int seconds = (int)ts.TotalSeconds;
 			
-			BitConverter.GetBytes(u).CopyTo(result, 0);
+			BitConverter.GetBytes(seconds).CopyTo(result, 0);
 			// Both coordinates are divided by the same fixed scale. decimal.ToInt32 truncates
 			// toward zero and throws if the result is outside the Int32 range. BitConverter writes
 			// in machine byte order.
@@ -598,22 +598,22 @@ namespace Igotrackexplorer
 				Encoding HU = Encoding.GetEncoding(852);
 				Encoding UNICODE = Encoding.Unicode;
 				
-				Byte[] BNEV = HU.GetBytes(e.Label.ToCharArray());
-				Byte[] wname = Encoding.Convert(HU, UNICODE, BNEV);
+				Byte[] bnev = HU.GetBytes(e.Label.ToCharArray());
+				Byte[] uniname = Encoding.Convert(HU, UNICODE, bnev);
 				
 				Byte[] hdr = (Byte[])sqdataset[sel_dataset].Tables[0].Rows[(int)listView1.FocusedItem.Tag][3];
 				
 				// This rebuilds the header as the old first 24 bytes, the new name and 12 zero
 				// bytes. Bytes that followed the old name are not carried over.
-				Byte[] neww = new Byte[24 + (e.Label.Length*2) + 12];
+				Byte[] ujhdr = new Byte[24 + (e.Label.Length*2) + 12];
 				
-				Array.ConstrainedCopy(hdr, 0, neww, 0, 24);
+				Array.ConstrainedCopy(hdr, 0, ujhdr, 0, 24);
 				
-				wname.CopyTo(neww, 24);
+				uniname.CopyTo(ujhdr, 24);
 				
-				neww[20] = (Byte)(e.Label.Length*2);
+				ujhdr[20] = (Byte)(e.Label.Length*2);
 				
-				sqdataset[sel_dataset].Tables[0].Rows[(int)listView1.FocusedItem.Tag][3] = neww;
+				sqdataset[sel_dataset].Tables[0].Rows[(int)listView1.FocusedItem.Tag][3] = ujhdr;
 			}
 		}
 		
@@ -695,19 +695,19 @@ namespace Igotrackexplorer
 					
 					int iter = 0;
 					
-					Object[][] w = new Object[selected.Count][];
+					Object[][] itemarrays = new Object[selected.Count][];
 					
 					foreach (ListViewItem itc in selected) {
-						w[iter++] = sqdataset[sel_dataset].Tables[0].Rows[System.Convert.ToInt32(itc.Tag)].ItemArray;
+						itemarrays[iter++] = sqdataset[sel_dataset].Tables[0].Rows[System.Convert.ToInt32(itc.Tag)].ItemArray;
 					}
 					
 					IDataObject dataob = new DataObject();
 					
-					clip clip = new clip(w);
+					clip newclip = new clip(itemarrays);
 					
 					// The custom format name lets paste recognise these rows, and copy=true keeps
 					// them on the clipboard after the application exits.
-					dataob.SetData(clip.Format.Name, false, clip);
+					dataob.SetData(clip.Format.Name, false, newclip);
 					
 					Clipboard.SetDataObject(dataob, true);
 					
@@ -717,14 +717,14 @@ namespace Igotrackexplorer
 			// Ctrl+V and Shift+Insert both paste into the currently selected file, which can
 			// differ from the file the rows were copied from.
 			if ((e.Control == true && e.Alt == false && e.Shift == false && e.KeyCode == Keys.V) || (e.Control == false && e.Alt == false && e.Shift == true && e.KeyCode == Keys.Insert)) {
-				IDataObject a = Clipboard.GetDataObject();
+				IDataObject dataob = Clipboard.GetDataObject();
 				// GetDataObject gives null when the clipboard is empty.
-				if (a != null && a.GetDataPresent(clip.Format.Name, false)) {
-					clip newclip = (clip)a.GetData(clip.Format.Name);
+				if (dataob != null && dataob.GetDataPresent(clip.Format.Name, false)) {
+					clip newclip = (clip)dataob.GetData(clip.Format.Name);
 					
-					foreach (object[] ornew in newclip.datarow) {
+					foreach (object[] itemarray in newclip.datarow) {
 						DataRow row = sqdataset[sel_dataset].Tables[0].NewRow();
-						row.ItemArray = ornew;
+						row.ItemArray = itemarray;
 						// Clearing the ID makes the insert create a new ID instead of reusing the
 						// source one.
 						row[0] = System.DBNull.Value;
