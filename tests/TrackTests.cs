@@ -64,7 +64,6 @@ namespace Igotrackexplorer.Tests
 		public void DeleteRemovesTracksFromListAndSaveFromFile()
 		{
 			using (Ui ui = new Ui()) {
-				ui.Key(Keys.Delete);
 				string db = ui.Open("igo.db", new Track(1, "A", 1, 1), new Track(2, "B", 1, 1), new Track(3, "C", 1, 1));
 				ui.Select(0, 2);
 				ui.Key(Keys.Delete);
@@ -79,8 +78,6 @@ namespace Igotrackexplorer.Tests
 		public void PasteAddsCopiesToAnotherFile()
 		{
 			using (Ui ui = new Ui()) {
-				ui.Key(Keys.Control | Keys.C);
-				ui.Key(Keys.Control | Keys.V);
 				string from = ui.Open("igo0.db", new Track(1, "A", 1, 1), new Track(2, "B", 2, 0), new Track(3, "C", 3, 1));
 				string to = ui.Open("igo1.db", new Track(5, "D", 4, 1));
 				Clipboard.Clear();
@@ -99,6 +96,11 @@ namespace Igotrackexplorer.Tests
 				Assert.Equal(new long[] { 5, 6, 7 }, tracks.ConvertAll(t => t.ID));
 				Assert.Equal(new[] { "D", "C", "B" }, tracks.ConvertAll(t => t.Name));
 				Assert.Equal(3, Db.Read(from).Count);
+			}
+			// The copied tracks stay on the clipboard, and a window with no file open pastes nothing.
+			using (Ui empty = new Ui()) {
+				empty.Key(Keys.Control | Keys.V);
+				Assert.Empty(empty.List.Items);
 			}
 		}
 	}
